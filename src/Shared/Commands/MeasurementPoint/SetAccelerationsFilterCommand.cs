@@ -1,0 +1,31 @@
+namespace SELROVIA.Shared.Commands.MeasurementPoint
+{ 
+    public class SetAccelerationsFilterCommand : SetCommand
+    {
+        #region Private members
+        private readonly int mp;
+        private readonly bool enabled;
+        #endregion Private members
+
+        #region Public constructors
+
+        public SetAccelerationsFilterCommand(int measurementPoint, bool enabled)
+        {
+            mp = measurementPoint;
+            this.enabled = enabled;
+        }
+
+        #endregion Public constructors
+        /// <summary>Serializes the command.</summary>
+        /// <returns>The serialized command as string.</returns>
+        public override string Serialize()
+        {
+            return string.Format("$acfset,{0},{1}\r\n", mp, enabled ? "1" : "0");
+        }
+
+        #region Public properties
+        public override string Text =>
+            string.Format("Set Accelerations Filter MP{0} = {1}", mp, enabled);
+        #endregion //Public properties
+    }
+}

@@ -1,0 +1,17 @@
+using SELROVIA.Input;
+
+namespace SELROVIA.Shared.Commands.Uart
+{
+    public class SetMappingCommand : SetUartCommand
+    {
+
+        private readonly int mp;
+
+
+        public SetMappingCommand(int port, int meaasurementpoint) : base(port) => mp = meaasurementpoint;
+
+        public override string Serialize() => $"$ch2mps,{Port},{mp}\r\n";
+
+        public override string Text => $"Set COM{Port} Mapping to {mp}";
+    }
+}
