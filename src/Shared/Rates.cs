@@ -62,7 +62,7 @@ namespace SELROVIA.Shared
                 bits++;
             double rate = baudrate / bits;
             double have = sentence * outputrate;
-            return rate * 0.99 < have;
+            return rate * 0.99 >= have;
         }
     }
 }

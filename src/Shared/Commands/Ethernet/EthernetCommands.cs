@@ -528,7 +528,7 @@ namespace SELROVIA.Shared.Commands.Ethernet
 
         public override string Serialize()
         {
-            return string.Format("$ecsset,{0},{1}\r\n", index, unit);
+            return string.Format("$ecuset,{0},{1}\r\n", index, unit ? "1" : "0");
         }
 
         public override string Text

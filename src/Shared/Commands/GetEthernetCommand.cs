@@ -1,6 +1,6 @@
-namespace SELROVIA.Shared.Commands.Modbus
+namespace SELROVIA.Shared.Commands
 {
-    /// <summary>Base class for all get Modbus commands. Stores an index.</summary>
+    /// <summary>Base class for all get Ethernet and Modbus commands. Stores an index.</summary>
     public abstract class GetEthernetCommand : GetCommand
     {
         public GetEthernetCommand(int index)

@@ -1,0 +1,10 @@
+namespace SELROVIA.Shared.Commands
+{
+    /// <summary>Where a command is on its way to the sensor.</summary>
+    public enum CommandState
+    {
+        Waiting,
+        Pending,
+        Done
+    }
+}
