@@ -15,4 +15,19 @@ namespace SELROVIA.Config.Annotations
     public sealed class CanBeNullAttribute : Attribute
     {
     }
+
+    [AttributeUsage( AttributeTargets.Method )]
+    public sealed class NotifyPropertyChangedInvocatorAttribute : Attribute
+    {
+        public NotifyPropertyChangedInvocatorAttribute( )
+        {
+        }
+
+        public NotifyPropertyChangedInvocatorAttribute( string parameterName )
+        {
+            ParameterName = parameterName;
+        }
+
+        public string ParameterName { get; private set; }
+    }
 }

@@ -105,7 +105,7 @@ namespace SELROVIA.Config.Services
                 historyItemModel.Serial = serial;
                 historyItemModel.Hardware = hardware;
                 historyItemModel.Firmware = firmware;
-                historyItemModel.Build = "";
+                historyItemModel.Build = build;
                 historyItemModel.LastAccess = DateTime.Now;
             }
             else
