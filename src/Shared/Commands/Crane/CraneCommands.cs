@@ -40,6 +40,9 @@ namespace SELROVIA.Shared.Commands.Crane
             if (chunks.Length != 10)
                 return false;
 
+            if (!int.TryParse(chunks[1], out var node) || node != Node)
+                return false;
+
             if (!double.TryParse(chunks[2], NumberStyles.Float, NumberFormatInfo.InvariantInfo, out var d1))
                 return false;
             direction1 = d1;
