@@ -630,10 +630,12 @@ namespace SELROVIA.Config.Models
                         loadcommands.Add(new GetModbusFunctionCommand(i));
                         loadcommands.Add(new GetModbusUnitCommand(i));
                         loadcommands.Add(new GetModbusStartRegisterCommand(i));
+                        loadcommands.Add(new GetARPPeriodCommand(i));
+                        loadcommands.Add(new GetARPReplyTimeoutCommand(i));
                         loadcommands.Add(new GetModbusTcpHandshakeStatusCommand(i));
                         loadcommands.Add(new GetModbusTcpHandshakeTimeoutCommand(i));
                         
-                        // 15 queries per enabled channel, 16 when the custom unit feature is
+                        // 17 queries per enabled channel, 18 when the custom unit feature is
                         // present.
                         if (sensor.HasCustomUnitFeature)
                         {

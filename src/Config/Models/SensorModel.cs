@@ -49,6 +49,7 @@ namespace SELROVIA.Config.Models
         private bool analogAllSame;
 
         private string timeUTC;
+        private string ip;
 
         private readonly ObservableCollection<EthernetModel> activeEthernets;
 
@@ -1297,7 +1298,15 @@ namespace SELROVIA.Config.Models
 
         public bool IsStaticEnabled => !IsDHCP;
 
-        public string IP { get; set; }
+        public string IP
+        {
+            get => ip;
+            set
+            {
+                ip = value;
+                OnPropertyChanged(nameof(IP));
+            }
+        }
 
         public string NetworkIP { get => GetText(nameof(NetworkIP), ""); set => SetText(nameof(NetworkIP), value); }
 
