@@ -96,6 +96,27 @@ namespace SELROVIA.Tests
         }
 
         [Fact]
+        public void RollbackAnnouncesEachKeyBeforeRestoringTheNext()
+        {
+            // A new Modbus output changes the channel's type, then enables it; while the type's
+            // restore is announced the channel still reads enabled, so SensorModel can move it
+            // out of the Modbus list before the enabled flag drops.
+            var store = new DataStore();
+            store.SetInteger("Ethernet_4_Type", 3);
+            store.SetBool("Ethernet_4_Enabled", true);
+            var enabledAtType = new List<bool>();
+            store.PropertyChanged += (s, e) =>
+            {
+                if (e.PropertyName == "Ethernet_4_Type") enabledAtType.Add(store.GetBool("Ethernet_4_Enabled", false));
+            };
+
+            store.Rollback();
+
+            Assert.Equal(new[] { true }, enabledAtType);
+            Assert.False(store.GetBool("Ethernet_4_Enabled", false));
+        }
+
+        [Fact]
         public void RemoveDropsTheValueAsAChangeAndClearForgetsIt()
         {
             var store = new DataStore();

@@ -183,28 +183,30 @@ namespace SELROVIA.Config.Data
         }
 
         /// <summary>
-        /// Gives every changed key its unchanged value back, or drops it when it had none, and
-        /// announces each key that differed.
+        /// Gives every changed key its unchanged value back, or drops it when it had none, one key
+        /// at a time in the order they were changed, announcing each before the next is restored:
+        /// a listener that reads another key (as SensorModel reads a channel's type when its
+        /// enabled flag changes) sees it as it was when that key changed.
         /// </summary>
         public void Rollback()
         {
-            var restored = new List<string>();
+            List<string> keys;
             lock (sync)
             {
-                foreach (var key in changed)
+                keys = new List<string>(changed);
+            }
+
+            foreach (var key in keys)
+            {
+                lock (sync)
                 {
+                    changed.Remove(key);
                     if (!Differs(key)) continue;
 
                     if (unchanged.TryGetValue(key, out var old)) values[key] = old;
                     else values.Remove(key);
-
-                    restored.Add(key);
                 }
-                changed.Clear();
-            }
 
-            foreach (var key in restored)
-            {
                 OnPropertyChanged(key);
             }
             OnPropertyChanged(nameof(HasChanges));
