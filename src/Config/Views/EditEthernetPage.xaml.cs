@@ -60,6 +60,10 @@ namespace SELROVIA.Config.Views
 		//--------------------------------------------------------------
 		private void OnSave( object sender, RoutedEventArgs e )
 		{
+			// CommitChanges keeps the window answering clicks while it writes, so the page takes
+			// none until it is left: a second Save or a Cancel would run against the same save.
+			IsEnabled = false;
+
 			var name = $"Ethernet_{model.Index}";
 
 			device.BuildChanges( name );

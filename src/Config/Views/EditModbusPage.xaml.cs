@@ -53,6 +53,10 @@ namespace SELROVIA.Config.Views
 		//--------------------------------------------------------------
 		private void OnSave( object sender, RoutedEventArgs e )
 		{
+			// CommitChanges keeps the window answering clicks while it writes, so the page takes
+			// none until it is left: a second Save or a Cancel would run against the same save.
+			IsEnabled = false;
+
 			// The channel's type and enabled state go first, so the device has a Modbus channel
 			// before its Modbus settings arrive.
 			foreach( var name in new[] { $"Ethernet_{model.Index}", $"Modbus_{model.Index}" } )
