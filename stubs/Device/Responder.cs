@@ -52,7 +52,8 @@ namespace SELROVIA.Device
         /// <summary>
         /// Answers a line under the state's lock. While the unit is locked every line gets
         /// "$elians,0" except "$eliqry,&lt;password&gt;" with the right password, which unlocks
-        /// this connection and gets "$elians,1".
+        /// this connection and gets no answer: the program's load loop then resends the query it
+        /// was held on, and the next line it reads is that query's answer.
         /// </summary>
         public string Handle(Session session, string line)
         {
@@ -62,7 +63,7 @@ namespace SELROVIA.Device
                 if (chunks[0] == "$eliqry" && chunks.Length == 2)
                 {
                     session.Unlocked |= chunks[1] == state.Password;
-                    return session.Unlocked ? "$elians,1" : Locked;
+                    return session.Unlocked ? null : Locked;
                 }
 
                 if (!session.Unlocked)
