@@ -27,7 +27,12 @@ namespace SELROVIA.Config.Services
             switch ( e.Action )
             {
             case NotifyCollectionChangedAction.Reset:
+                // One service cleared its list: the other's entries stay listed.
                 sensors.Clear( );
+                foreach ( HistoryItemModel i in NetworkService.Sensors )
+                    sensors.Add( i );
+                foreach ( HistoryItemModel i in SerialService.Sensors )
+                    sensors.Add( i );
                 break;
             case NotifyCollectionChangedAction.Add:
                 foreach ( Object i in e.NewItems )
@@ -55,6 +60,8 @@ namespace SELROVIA.Config.Services
         {
             SerialService.Sensors.CollectionChanged -= SensorsChanged;
             NetworkService.Sensors.CollectionChanged -= SensorsChanged;
+            // Releases the mutex of a scanning instance, so another instance scans after it.
+            Stop( );
         }
 
         public static void Start( )
