@@ -377,6 +377,9 @@ namespace SELROVIA.Config.Models
                 isopen = stream.EndOpen(result);
                 if (!isopen)
                 {
+                    // Nothing answers, and no poll runs yet to report it: shown as a timeout.
+                    isTimedOut = true;
+                    dispatcher.Invoke(NotifyIsLoadingChanged);
                     return;
                 }
                 
@@ -453,8 +456,13 @@ namespace SELROVIA.Config.Models
                 while (!done && !isDisposed)
                 {
                     // Blocks here while a password prompt is outstanding, until Authorize or Close
-                    // sets passmutex.
-                    passmutex.WaitOne();
+                    // sets passmutex; the command's timeout then starts again, so the time the
+                    // password took does not count.
+                    if (!passmutex.WaitOne(0))
+                    {
+                        passmutex.WaitOne();
+                        recv = DateTime.UtcNow;
+                    }
 
                     var now = DateTime.UtcNow;
                     // Resends only when RepeatDelay has passed since the last send; otherwise the
@@ -692,10 +700,15 @@ namespace SELROVIA.Config.Models
                 
                 var i = 0;
                 // Count is re-read each time, so a list replaced by a Start...Polling call takes
-                // effect at the next index.
+                // effect at the next index; the read and the replacements hold the list's lock, so
+                // a list emptied after the check reads as a null entry.
                 while (i < pollcommands.Count)
                 {
-                    var command = pollcommands[i];
+                    GetCommand command;
+                    lock (pollcommands)
+                    {
+                        command = i < pollcommands.Count ? pollcommands[i] : null;
+                    }
                     // A null entry ends the pass early.
                     if (command == null)
                     {
@@ -895,8 +908,9 @@ namespace SELROVIA.Config.Models
         private void OnRead(IAsyncResult ar)
         {
             var read = stream.EndRead(ar);
-            // A result of -1 ends the read chain without starting another read.
-            if (read == -1)
+            // A result of -1 (a failed read) or 0 (the peer closed the link) ends the read chain
+            // without starting another read.
+            if (read <= 0)
             {
                 return;
             }
@@ -1297,14 +1311,17 @@ namespace SELROVIA.Config.Models
         /// </summary>
         public void StartEthernetPolling()
         {
-            pollcommands.Clear();
-            pollmutex.Reset();
-      
-            foreach (var item in sensor.Ethernets)
+            lock (pollcommands)
             {
-                if (item.Enabled)
+                pollcommands.Clear();
+                pollmutex.Reset();
+      
+                foreach (var item in sensor.Ethernets)
                 {
-                    pollcommands.Add(new GetEthernetStatusCommand(item.Index));
+                    if (item.Enabled)
+                    {
+                        pollcommands.Add(new GetEthernetStatusCommand(item.Index));
+                    }
                 }
             }
 
@@ -1313,31 +1330,40 @@ namespace SELROVIA.Config.Models
         
         public void StartIPPolling()
         {
-            pollcommands.Clear();
-            pollmutex.Reset();
-            pollcommands.Add(new GetIPCommand());
+            lock (pollcommands)
+            {
+                pollcommands.Clear();
+                pollmutex.Reset();
+                pollcommands.Add(new GetIPCommand());
+            }
             WakeupPoll();
         }
         
         public void StartValuePolling(int mp)
         {
-            pollcommands.Clear();
-            pollmutex.Reset();
-            pollcommands.Add(new GetPollDataCommand(mp));
+            lock (pollcommands)
+            {
+                pollcommands.Clear();
+                pollmutex.Reset();
+                pollcommands.Add(new GetPollDataCommand(mp));
+            }
             WakeupPoll();
         }
         
         public void StartAidingPolling()
         {
-            pollcommands.Clear();
-            pollmutex.Reset();
-            
-            pollcommands.Add(new SELROVIA.Shared.Commands.Inputs.GetHeadingQueryCommand());
-            pollcommands.Add(new SELROVIA.Shared.Commands.Inputs.GetVelocityQueryCommand());
-
-            if (sensor.HasTimeAiding)
+            lock (pollcommands)
             {
-                pollcommands.Add(new GetTimeStatisticsCommand());
+                pollcommands.Clear();
+                pollmutex.Reset();
+            
+                pollcommands.Add(new SELROVIA.Shared.Commands.Inputs.GetHeadingQueryCommand());
+                pollcommands.Add(new SELROVIA.Shared.Commands.Inputs.GetVelocityQueryCommand());
+
+                if (sensor.HasTimeAiding)
+                {
+                    pollcommands.Add(new GetTimeStatisticsCommand());
+                }
             }
             
             WakeupPoll();
@@ -1345,9 +1371,12 @@ namespace SELROVIA.Config.Models
         
         public void StartCranePolling()
         {
-            pollcommands.Clear();
-            pollmutex.Reset();
-            pollcommands.Add(new GetCraneQueryCommand());
+            lock (pollcommands)
+            {
+                pollcommands.Clear();
+                pollmutex.Reset();
+                pollcommands.Add(new GetCraneQueryCommand());
+            }
             WakeupPoll();
         }
 
@@ -1357,9 +1386,12 @@ namespace SELROVIA.Config.Models
             // a timeout.
             lastmessage = DateTime.UtcNow;
 
-            pollcommands.Clear();
-            pollmutex.Reset();
-            pollcommands.Add(new GetSerialCommand());
+            lock (pollcommands)
+            {
+                pollcommands.Clear();
+                pollmutex.Reset();
+                pollcommands.Add(new GetSerialCommand());
+            }
             WakeupPoll();
         }
 
@@ -1368,8 +1400,11 @@ namespace SELROVIA.Config.Models
         /// </summary>
         public void StopPolling()
         {
-            pollmutex.Reset();
-            pollcommands.Clear();
+            lock (pollcommands)
+            {
+                pollmutex.Reset();
+                pollcommands.Clear();
+            }
         }
 
         public void BuildChanges()
