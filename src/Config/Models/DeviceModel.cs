@@ -563,12 +563,11 @@ namespace SELROVIA.Config.Models
                 }
             }
             
-            // Clearing the current command and recomputing AnalogAllSame happen at the end of
-            // every pass, including the identity pass.
+            // Clearing the current command happens at the end of every pass, including the
+            // identity pass.
             loadcurrent = null;
 
             dispatcher.Invoke(NotifyLoadCurrentChanged);
-            dispatcher.Invoke(NotifyLoadDone);
         }
 
         /// <summary>
@@ -1198,16 +1197,6 @@ namespace SELROVIA.Config.Models
         private void NotifyIsSavingChanged()
         {
             OnPropertyChanged(nameof(IsSaving));
-        }
-
-        /// <summary>
-        /// True when all four analog channels report the same mode; runs after every load pass.
-        /// </summary>
-        private void NotifyLoadDone()
-        {
-            sensor.AnalogAllSame = sensor.Analogs[0].Mode == sensor.Analogs[1].Mode &&
-                                   sensor.Analogs[0].Mode == sensor.Analogs[2].Mode &&
-                                   sensor.Analogs[0].Mode == sensor.Analogs[3].Mode;
         }
 
         [NotifyPropertyChangedInvocator]

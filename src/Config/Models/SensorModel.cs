@@ -641,6 +641,14 @@ namespace SELROVIA.Config.Models
                 if (cmd.State == CommandState.Done) ParseCommand(cmd);
             }
 
+            // True when all four analog channels report the same mode, worked out from the parsed
+            // modes; the field is set, as the setter's reset of every channel is for the user's tick.
+            analogAllSame = analogs[0].Mode == analogs[1].Mode &&
+                            analogs[0].Mode == analogs[2].Mode &&
+                            analogs[0].Mode == analogs[3].Mode;
+            OnPropertyChanged(nameof(AnalogAllSame));
+            OnPropertyChanged(nameof(AnalogAllNotSame));
+
             OnPropertyChanged(nameof(CanAddEthernets));
         }
 
