@@ -89,7 +89,7 @@ namespace SELROVIA.Tests
 
             store.Rollback();
 
-            Assert.Equal(new[] { "RollOffset", "GPSAiding", "HasChanges", "HasActiveChanges" }, seen);
+            Assert.Equal(new[] { "RollOffset", "GPSAiding", "HasChanges", "HasActiveChanges", "" }, seen);
             Assert.Equal(1.5, store.GetDouble("RollOffset", 0));
             Assert.False(store.GetBool("GPSAiding", false));
             Assert.False(store.HasChanges);

@@ -186,7 +186,9 @@ namespace SELROVIA.Config.Data
         /// Gives every changed key its unchanged value back, or drops it when it had none, one key
         /// at a time in the order they were changed, announcing each before the next is restored:
         /// a listener that reads another key (as SensorModel reads a channel's type when its
-        /// enabled flag changes) sees it as it was when that key changed.
+        /// enabled flag changes) sees it as it was when that key changed. Then every property is
+        /// announced (an empty name), as properties worked out from several keys are announced
+        /// by their own setters only.
         /// </summary>
         public void Rollback()
         {
@@ -211,6 +213,7 @@ namespace SELROVIA.Config.Data
             }
             OnPropertyChanged(nameof(HasChanges));
             OnPropertyChanged(nameof(HasActiveChanges));
+            OnPropertyChanged(string.Empty);
         }
 
         /// <summary>

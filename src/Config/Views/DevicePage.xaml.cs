@@ -143,8 +143,9 @@ namespace SELROVIA.Config.Views
 			this.devicePanel.Visibility  = !loading && !saving ? Visibility.Visible : Visibility.Collapsed;
 			this.timeoutPanel.Visibility = this.device.IsTimedOut ? Visibility.Visible : Visibility.Collapsed;
 
-			// Saving needs an answering device; cancelling only rolls back the local values.
-			this.saveButton.IsEnabled       = ready && changes;
+			// Saving needs an answering device and network inputs it can take (the unit tab warns of
+			// them); cancelling only rolls back the local values.
+			this.saveButton.IsEnabled       = ready && changes && this.device.Sensor.HasValidNetworkInputs;
 			this.cancelButton.IsEnabled     = !loading && !saving && changes;
 			this.reloadButton.IsEnabled     = !loading && !saving;
 			this.syncButton.IsEnabled       = ready && this.device.Sensor.HasTimeAiding;
