@@ -64,12 +64,22 @@ namespace SELROVIA.Tests
             Assert.True(condition());
         }
 
-        private static DeviceModel Load(Unit unit)
+        /// <summary>
+        /// Waits for the load's last step, the record of the connection, which follows IsReady and
+        /// the sensor's Begin on the load thread.
+        /// </summary>
+        private static DeviceModel Loaded(Unit unit, DeviceModel device, int pushes)
         {
-            var device = unit.Connect();
-            WaitFor(() => device.IsReady);
+            WaitFor(() => device.IsReady && Pushes(unit) > pushes);
             return device;
         }
+
+        private static int Pushes(Unit unit)
+        {
+            lock (App.Settings.Pushed) return App.Settings.Pushed.Count(x => x.Connection == $"tcp://127.0.0.1:{unit.Port}");
+        }
+
+        private static DeviceModel Load(Unit unit) => Loaded(unit, unit.Connect(), Pushes(unit));
 
         [Fact]
         public void ConnectLoadsTheWholeConfigurationAndRecordsTheConnection()
@@ -97,6 +107,7 @@ namespace SELROVIA.Tests
         public void AWrongPasswordTypedLateAsksAgainAndTheRightOneLoadsTheUnit()
         {
             using var unit = new Unit("--password", "secret");
+            var pushes = Pushes(unit);
             var device = unit.Connect();
             var requests = 0;
             device.PasswordRequest += () => requests++;
@@ -108,7 +119,7 @@ namespace SELROVIA.Tests
             Thread.Sleep(300);
             Ui.Invoke(() => device.Authorize("secret"));
 
-            WaitFor(() => device.IsReady);
+            Loaded(unit, device, pushes);
             Assert.Equal("24017", device.Sensor.Serial);
             Assert.False(device.Sensor.HasChanges);
             lock (App.Settings.Pushed) Assert.Contains(App.Settings.Pushed, x => x.Connection == $"tcp://127.0.0.1:{unit.Port}" && x.Serial == "24017");
@@ -258,7 +269,9 @@ namespace SELROVIA.Tests
 
             unit.Dispose();
 
-            WaitFor(() => device.IsTimedOut);
+            // TimedOut is raised after IsTimedOut is set.
+            WaitFor(() => timedOut > 0);
+            Assert.True(device.IsTimedOut);
             Assert.Equal(1, timedOut);
             Assert.False(device.IsReady);
             device.Close();
