@@ -43,17 +43,20 @@ namespace SELROVIA.Tests
             Assert.True(get.Deserialize(answer), answer);
         }
 
-        // The program runs in the invariant culture (App), which the sets' numbers are written in.
-        private static void Invariant(Action test)
+        // The sets write their numbers in the invariant format whatever the machine's culture; a
+        // comma decimal separator would split a number into two fields.
+        private static void CommaDecimals(Action test)
         {
             var culture = CultureInfo.CurrentCulture;
-            CultureInfo.CurrentCulture = CultureInfo.InvariantCulture;
+            var comma = (CultureInfo)CultureInfo.InvariantCulture.Clone();
+            comma.NumberFormat.NumberDecimalSeparator = ",";
+            CultureInfo.CurrentCulture = comma;
             try { test(); }
             finally { CultureInfo.CurrentCulture = culture; }
         }
 
         [Fact]
-        public void UartPortCommandsReadBackWhatTheirSetsWrite() => Invariant(() =>
+        public void UartPortCommandsReadBackWhatTheirSetsWrite() => CommaDecimals(() =>
         {
             var protocol = new GetUartProtocolCommand(2);
             var rate = new GetUartOutputRateCommand(2);
@@ -90,7 +93,7 @@ namespace SELROVIA.Tests
         });
 
         [Fact]
-        public void EthernetOutputCommandsReadBackWhatTheirSetsWrite() => Invariant(() =>
+        public void EthernetOutputCommandsReadBackWhatTheirSetsWrite() => CommaDecimals(() =>
         {
             var enabled = new GetEthernetEnabledCommand(4);
             var mp = new GetEthernetMeasurementPointCommand(4);
@@ -205,7 +208,7 @@ namespace SELROVIA.Tests
         }
 
         [Fact]
-        public void CraneNodeReadsBackItsSetAndTheQueryGivesAgeAndEncoders() => Invariant(() =>
+        public void CraneNodeReadsBackItsSetAndTheQueryGivesAgeAndEncoders() => CommaDecimals(() =>
         {
             var node = new GetCraneNodeCommand(2);
             var query = new GetCraneQueryCommand();

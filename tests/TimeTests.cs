@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.IO;
 using SELROVIA.Shared;
 using Xunit;
@@ -25,6 +26,25 @@ namespace SELROVIA.Tests
                 Console.SetOut(console);
             }
             Assert.Contains("[" + utc.ToLocalTime().ToIsoString() + "] ", output.ToString());
+        }
+
+        [Fact]
+        public void UtcOffsetAndZoneGiveTheLocalZonesOffset()
+        {
+            // Etc/GMT-3 is three hours ahead of UTC all year; ClearCachedData makes TZ count again.
+            var zone = Environment.GetEnvironmentVariable("TZ");
+            Environment.SetEnvironmentVariable("TZ", "Etc/GMT-3");
+            CultureInfo.CurrentCulture.ClearCachedData();
+            try
+            {
+                Assert.Equal(TimeSpan.FromHours(3), Time.UtcOffset);
+                Assert.Equal(TimeSpan.FromHours(3), Time.Zone());
+            }
+            finally
+            {
+                Environment.SetEnvironmentVariable("TZ", zone);
+                CultureInfo.CurrentCulture.ClearCachedData();
+            }
         }
     }
 }

@@ -56,8 +56,8 @@ namespace SELROVIA.Shared
         public static bool Match(int sentence, int baudrate, int outputrate, StopBits stops, Parity parity)
         {
             var bits = 10;
-            if (stops == StopBits.One)
-                bits = 1;
+            if (stops == StopBits.Two)
+                bits++;
             if (parity != Parity.None)
                 bits++;
             double rate = baudrate / bits;

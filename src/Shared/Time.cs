@@ -22,7 +22,7 @@ namespace SELROVIA.Shared
         public static DateTime Now
         {
             [MethodImpl(MethodImplOptions.AggressiveInlining)]
-            get { return DateTime.UtcNow; }
+            get { return Shift(); }
         }
 
         /// <summary>
@@ -34,7 +34,7 @@ namespace SELROVIA.Shared
             get
             {
                 var tz = TimeZone.CurrentTimeZone;
-                var local = Now;
+                var local = Now.ToLocalTime();
                 return tz.GetUtcOffset(local);
             }
         }
@@ -57,7 +57,7 @@ namespace SELROVIA.Shared
         private static TimeSpan GetUtcOffset()
         {
             var tz = TimeZone.CurrentTimeZone;
-            var local = Now;
+            var local = Now.ToLocalTime();
             return tz.GetUtcOffset(local);
         }
 

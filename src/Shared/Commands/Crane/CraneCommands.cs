@@ -253,7 +253,7 @@ namespace SELROVIA.Shared.Commands.Crane
 
         public override string Serialize()
         {
-            return string.Format("$crnset,{0},{1:0.000},{2:0.000},{3:0.000},{4:0.000},{5:0.000},{6:0.000},{7:0.000},{8}\r\n", Node, Direction1, Direction2, Direction3, Offset, Distance1, Distance2, Distance3, (int)Type);
+            return string.Format(CultureInfo.InvariantCulture, "$crnset,{0},{1:0.000},{2:0.000},{3:0.000},{4:0.000},{5:0.000},{6:0.000},{7:0.000},{8}\r\n", Node, Direction1, Direction2, Direction3, Offset, Distance1, Distance2, Distance3, (int)Type);
         }
 
         public override string Text

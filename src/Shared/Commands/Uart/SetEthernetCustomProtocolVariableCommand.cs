@@ -22,7 +22,7 @@ namespace SELROVIA.Shared.Commands.Uart
             this.shift = shift;
         }
 
-        public override string Serialize() => $"$ecvset,{index},{variable},{(int)reference},{decimalPlaces},{zeroPadding},{(plusSign ? "1" : "0")},{scale},{shift}\r\n";
+        public override string Serialize() => System.FormattableString.Invariant($"$ecvset,{index},{variable},{(int)reference},{decimalPlaces},{zeroPadding},{(plusSign ? "1" : "0")},{scale},{shift}\r\n");
 
         public override string Text => $"Set Ethernet {index} Custom Protocol Variable {variable}, Ref = {reference}, Decimals = {decimalPlaces}, Padding = {zeroPadding}.";
     }
