@@ -279,6 +279,14 @@ namespace SELROVIA.Tests
             var nowhere = unit.Connect();
             WaitFor(() => nowhere.IsTimedOut, 10);
             Assert.False(nowhere.IsReady);
+
+            // A unit that takes the link and never answers: each query ends after its timeout.
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            var silent = new DeviceModel(new TcpStream("127.0.0.1", ((IPEndPoint)listener.LocalEndpoint).Port), Ui);
+            WaitFor(() => silent.LoadCommands[0].State == CommandState.Done, 10);
+            silent.Close();
+            listener.Stop();
         }
     }
 }

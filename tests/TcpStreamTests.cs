@@ -42,7 +42,7 @@ namespace SELROVIA.Tests
         }
 
         [Fact]
-        public void EndOpenIsFalseWhenNothingListens()
+        public void EndOpenIsFalseWhenNothingListensAndAStreamNeverOpenedCloses()
         {
             var listener = new TcpListener(IPAddress.Loopback, 0);
             listener.Start();
@@ -52,6 +52,11 @@ namespace SELROVIA.Tests
             var stream = new TcpStream("127.0.0.1", port);
             Assert.False(stream.EndOpen(stream.BeginOpen(null, null)));
             stream.Dispose();
+
+            // A disconnect before the open has run closes and disposes as DeviceModel.Close does.
+            var unopened = new TcpStream("127.0.0.1", port);
+            unopened.EndClose(unopened.BeginClose(null, null));
+            unopened.Dispose();
         }
     }
 }

@@ -117,6 +117,7 @@ namespace SELROVIA.Config
 		//--------------------------------------------------------------
 		private void OnDispatcherUnhandledException( object sender, DispatcherUnhandledExceptionEventArgs e )
 		{
+			e.Handled = true;
 			if( e.Exception is TargetInvocationException )
 				return;
 

@@ -90,6 +90,7 @@ namespace SELROVIA.Config
 			{
 				this.LoadHistory( name );
 			}
+			key.Close();
 
 
 			// Sorts newest first into a temporary list and refills the same collection, so
@@ -103,7 +104,7 @@ namespace SELROVIA.Config
 		//--------------------------------------------------------------
 		private void LoadHistory( string name )
 		{
-			var key = Registry.CurrentUser.CreateSubKey( HistoryPath + name );
+			using var key = Registry.CurrentUser.CreateSubKey( HistoryPath + name );
 			if (key == null)
 				return;
 

@@ -488,10 +488,10 @@ namespace SELROVIA.Config.Models
                         loadmutex.Reset();
                     }
 
-                    // Proceeds when OnRead reported a frame within RepeatDelay, or always for the
-                    // analog test. The timeout check sits inside this branch, so for other
-                    // commands it is evaluated only on iterations where a frame arrived.
-                    if (loadmutex.WaitOne(RepeatDelay) || loadcurrent is GetAnalogTestCommand)
+                    // Proceeds when OnRead reported a frame within RepeatDelay, always for the
+                    // analog test, and once the timeout has passed, so a command that nothing
+                    // answers still ends.
+                    if (loadmutex.WaitOne(RepeatDelay) || loadcurrent is GetAnalogTestCommand || DateTime.UtcNow - recv >= timeout)
                     {
                         bool hack = false;
                         
@@ -520,8 +520,8 @@ namespace SELROVIA.Config.Models
                         }
 
                         // Either an accepted reply or an expired timeout finishes the command; for
-                        // example, a 3 s command with no reply ends on the first signalled
-                        // iteration at or after 3 s.
+                        // example, a 3 s command with no reply ends on the first iteration at or
+                        // after 3 s.
                         if (done || DateTime.UtcNow - recv >= timeout)
                         {
                             done = true;
@@ -540,8 +540,8 @@ namespace SELROVIA.Config.Models
                             passmutex.Reset();
                         }
                         
-                        // Called on every signalled iteration, not only once the command is done;
-                        // RunLoadCheck returns early while counts are zero or flags are false.
+                        // Called on every iteration of this branch, not only once the command is
+                        // done; RunLoadCheck returns early while counts are zero or flags are false.
                         RunLoadCheck(loadcurrent, loadindex);
                         
                         loadmutex.Reset();
@@ -819,11 +819,10 @@ namespace SELROVIA.Config.Models
                 }
 
                 var baudrate = command as SetUartBaudRateCommand;
-                // Only a baud rate change on the port this link uses is reported, together with
-                // the current serial port name.
-                if (baudrate != null && baudrate.Port == Sensor.PortNumber && portChanged != null)
+                // Only a baud rate change on the port this serial link uses is reported, together
+                // with the current serial port name.
+                if (baudrate != null && baudrate.Port == Sensor.PortNumber && portChanged != null && stream is SerialStream current)
                 {
-                    var current = (SerialStream)stream;
                     dispatcher.Invoke(portChanged, current.PortName, baudrate.Baudrate);
                 }
             }

@@ -1700,8 +1700,8 @@ namespace SELROVIA.Config.Models
             get
             {
                 if ((VelocityValue < 0) && (VelocityAge >= 10000)) return Brushes.Gray;
-                if (VelocityAge >= 60) return Brushes.Red;
-                if (VelocityAge >= 20) return Brushes.Orange;
+                if (VelocityAge >= 60 && VelocityAge < 10000) return Brushes.Red;
+                if (VelocityAge >= 20 && VelocityAge < 10000) return Brushes.Orange;
                 return Brushes.ForestGreen;
             }
         }
@@ -1744,7 +1744,7 @@ namespace SELROVIA.Config.Models
 
         public double CraneAge { get; set; }
 
-        public bool CanAddEthernets => activeEthernets.Count < 20;
+        public bool CanAddEthernets => activeEthernets.Count + activeModbuses.Count < 20;
 
         public AnalogOutputModel[] Analogs => analogs;
 

@@ -98,22 +98,25 @@ namespace SELROVIA.Config.Services
             string build = parsed.Length == 5 ? parsed[ 4 ] : "";
 
             string id = string.Format( "tcp://{0}:{1}", ( ( IPEndPoint ) sender ).Address, BuiltinPort );
-            int index = Find( id );
-            if ( index != -1 )
+            lock ( sensors )
             {
-                HistoryItemModel historyItemModel = sensors[ index ];
-                historyItemModel.Serial = serial;
-                historyItemModel.Hardware = hardware;
-                historyItemModel.Firmware = firmware;
-                historyItemModel.Build = build;
-                historyItemModel.LastAccess = DateTime.Now;
-            }
-            else
-            {
-                HistoryItemModel newItem =
-                    new HistoryItemModel( id, serial, firmware, hardware, build, DateTime.Now );
+                int index = Find( id );
+                if ( index != -1 )
+                {
+                    HistoryItemModel historyItemModel = sensors[ index ];
+                    historyItemModel.Serial = serial;
+                    historyItemModel.Hardware = hardware;
+                    historyItemModel.Firmware = firmware;
+                    historyItemModel.Build = build;
+                    historyItemModel.LastAccess = DateTime.Now;
+                }
+                else
+                {
+                    HistoryItemModel newItem =
+                        new HistoryItemModel( id, serial, firmware, hardware, build, DateTime.Now );
 
-                dispatcher.Invoke( DelegateAddItem, newItem );
+                    dispatcher.Invoke( DelegateAddItem, newItem );
+                }
             }
         }
 
@@ -132,12 +135,15 @@ namespace SELROVIA.Config.Services
             {
                 while ( cleanAlive && !socketFailure )
                 {
-                    for ( int x = 0; x < sensors.Count; x++ )
+                    lock ( sensors )
                     {
-                        HistoryItemModel item = sensors[ x ];
-                        if ( DateTime.Now - item.LastAccess < TimeSpan.FromSeconds( 30 ) ) continue;
-                        dispatcher.Invoke( DelegateRemoveItem, x );
-                        x--;
+                        for ( int x = 0; x < sensors.Count; x++ )
+                        {
+                            HistoryItemModel item = sensors[ x ];
+                            if ( DateTime.Now - item.LastAccess < TimeSpan.FromSeconds( 30 ) ) continue;
+                            dispatcher.Invoke( DelegateRemoveItem, x );
+                            x--;
+                        }
                     }
 
                     SendRequest( );
@@ -153,8 +159,9 @@ namespace SELROVIA.Config.Services
 
         private static void Reset( )
         {
-            for ( int x = 0; x < sensors.Count; x--, x++ )
-                dispatcher.Invoke( DelegateRemoveItem, x );
+            lock ( sensors )
+                for ( int x = 0; x < sensors.Count; x--, x++ )
+                    dispatcher.Invoke( DelegateRemoveItem, x );
         }
 
         public static void SetDispatcher( Dispatcher value )

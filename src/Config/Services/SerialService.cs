@@ -51,10 +51,13 @@ namespace SELROVIA.Config.Services
 					var port = ports[ idx ];
 
 					ManualResetEvent manualResetEvent;
-					if ( !portblock.TryGetValue( port, out manualResetEvent ) )
+					lock ( portblock )
 					{
-						manualResetEvent = new ManualResetEvent( true );
-						portblock.Add( port, manualResetEvent );
+						if ( !portblock.TryGetValue( port, out manualResetEvent ) )
+						{
+							manualResetEvent = new ManualResetEvent( true );
+							portblock.Add( port, manualResetEvent );
+						}
 					}
 
 					Printing.WriteTime( );
@@ -103,7 +106,7 @@ namespace SELROVIA.Config.Services
 
 		    lock ( sensors )
 		    {
-		        if ( sensors.Where( x => x.ID.StartsWith( "serial://" + name ) && DateTime.Now - x.LastAccess < TimeSpan.FromSeconds( 10 ) ).Any( ) )
+		        if ( sensors.Where( x => x.ID.StartsWith( "serial://" + name + ":" ) && DateTime.Now - x.LastAccess < TimeSpan.FromSeconds( 10 ) ).Any( ) )
 		        {
 		            if ( Interlocked.Decrement( ref portjobs ) == 0 )
 		                portmutex.Set( );
@@ -111,7 +114,9 @@ namespace SELROVIA.Config.Services
 		        }
 		    }
 
-			ManualResetEvent portDown = portblock[ name ];
+			ManualResetEvent portDown;
+			lock ( portblock )
+				portDown = portblock[ name ];
 			portDown.Reset( );
 
 			bool found = false;
@@ -301,6 +306,8 @@ namespace SELROVIA.Config.Services
 			lock ( portlock )
 				sensors.Clear( );
 
+			// The worker of an earlier Stop has been woken; it ends before the new one starts.
+			worker?.Join( );
 			sleeper.Reset( );
 			portmutex.Set( );
 

@@ -24,11 +24,12 @@ namespace SELROVIA.Config.Streams
 
         public override void Dispose( )
         {
-            socket.Dispose( );
+            socket?.Dispose( );
         }
 
         public override IAsyncResult BeginOpen( AsyncCallback callback, object state )
         {
+            socket?.Dispose( );
             socket = new Socket( AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp );
             return socket.BeginConnect( host, port, callback, state );
         }
@@ -54,6 +55,8 @@ namespace SELROVIA.Config.Streams
 
         public override IAsyncResult BeginClose( AsyncCallback callback, object state )
         {
+            if ( socket == null ) return null;
+
             try
             {
                 return socket.BeginDisconnect( false, callback, state );
