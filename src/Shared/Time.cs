@@ -93,7 +93,6 @@ namespace SELROVIA.Shared
             var hour = value.Hour.ToString("00");
             var minute = value.Minute.ToString("00");
             var second = value.Second.ToString("00");
-            var milli = value.Millisecond.ToString("0000");
             return year + "-" + month + "-" + day + " " + hour + ":" + minute + ":" + second;
         }
 
@@ -127,9 +126,9 @@ namespace SELROVIA.Shared
             var hour = value.Hour.ToString("00");
             var minute = value.Minute.ToString("00");
             var second = value.Second.ToString("00");
-            var dd1 = year + "-" + month + "-" + day;
-            var hh1 = hour + ":" + minute + ":" + second;
-            return dd1 + "T" + hh1;
+            var dd = year + "-" + month + "-" + day;
+            var hh = hour + ":" + minute + ":" + second;
+            return dd + "T" + hh;
         }
 
         public static string ToJsDateString(this DateTime value)
@@ -153,7 +152,6 @@ namespace SELROVIA.Shared
             var hour = value.Hour.ToString("00");
             var minute = value.Minute.ToString("00");
             var second = value.Second.ToString("00");
-            var milli = value.Millisecond.ToString("0000");
             return year + "-" + month + "-" + day + " " + hour + ":" + minute + ":" + second;
         }
 

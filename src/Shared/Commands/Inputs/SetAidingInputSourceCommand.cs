@@ -8,6 +8,6 @@ namespace SELROVIA.Shared.Commands.Inputs
 
         public override string Serialize() => $"$gphoks,{(int)aiding}\r\n";
 
-        public override string Text => $"Set External Input Aiding {(ExternalInputAiding)aiding}";
+        public override string Text => $"Set External Input Aiding {aiding}";
     }
 }

@@ -12,11 +12,11 @@ namespace SELROVIA.Shared.Commands.Modbus
 
         /// <summary>Initializes a new instance of the <see cref="SetARPPeriodCommand"/> class.</summary>
         /// <param name="index">Index for the command.</param>
-        /// <param name="periods">ARP Period in seconds</param>
-        public SetARPPeriodCommand(int index, int periods)
+        /// <param name="period">ARP Period in seconds</param>
+        public SetARPPeriodCommand(int index, int period)
             : base(index)
         {
-            this.period = periods;
+            this.period = period;
         }
 
         #endregion Public constructors

@@ -12,11 +12,11 @@ namespace SELROVIA.Shared.Commands.Modbus
 
         /// <summary>Initializes a new instance of the <see cref="SetModbusTcpHandshakeTimeoutCommand"/> class.</summary>
         /// <param name="index">Index for the command.</param>
-        /// <param name="timeouts">New TCP Handshake timeout.</param>
-        public SetModbusTcpHandshakeTimeoutCommand(int index, int timeouts)
+        /// <param name="timeout">New TCP Handshake timeout.</param>
+        public SetModbusTcpHandshakeTimeoutCommand(int index, int timeout)
             : base(index)
         {
-            this.timeout = timeouts;
+            this.timeout = timeout;
         }
 
         #endregion Public constructors

@@ -22,9 +22,9 @@ namespace SELROVIA.Shared.Commands.Uart
 
             if (values.Length != 3) return false;
 
-            if (!int.TryParse(values[1], out var _port)) return false;
+            if (!int.TryParse(values[1], out var _index)) return false;
 
-            if (_port != index) return false;
+            if (_index != index) return false;
 
             header = values[2];
 

@@ -27,9 +27,9 @@ namespace SELROVIA.Shared.Commands.Uart
 
             if (_port != port) return false;
 
-            if (!int.TryParse(values[2], out var count)) return false;
+            if (!int.TryParse(values[2], out var _unit)) return false;
 
-            unit = count == 1;
+            unit = _unit == 1;
 
             return true;
         }

@@ -10,8 +10,8 @@ namespace SELROVIA.Shared.Commands.Uart
         private readonly float scale;
         private readonly float shift;
 
-        public SetEthernetCustomProtocolVariableCommand(int port, int variable, ReferenceVariable reference, int decimalPlaces, 
-            int zeroPadding, bool plusSign, float scale, float shift) : base(port)
+        public SetEthernetCustomProtocolVariableCommand(int index, int variable, ReferenceVariable reference, int decimalPlaces, 
+            int zeroPadding, bool plusSign, float scale, float shift) : base(index)
         {
             this.variable = variable;
             this.reference = reference;

@@ -8,7 +8,7 @@ namespace SELROVIA.Shared.Commands.Uart
         private readonly int mp;
 
 
-        public SetMappingCommand(int port, int meaasurementpoint) : base(port) => mp = meaasurementpoint;
+        public SetMappingCommand(int port, int measurementPoint) : base(port) => mp = measurementPoint;
 
         public override string Serialize() => $"$ch2mps,{Port},{mp}\r\n";
 
