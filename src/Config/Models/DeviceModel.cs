@@ -451,7 +451,7 @@ namespace SELROVIA.Config.Models
                 var send = DateTime.MinValue;
                 // Start time of this command; its timeout is measured from here, not from the last
                 // resend.
-                var recv = DateTime.UtcNow;
+                var start = DateTime.UtcNow;
                 var done = false;
                 while (!done && !isDisposed)
                 {
@@ -461,7 +461,7 @@ namespace SELROVIA.Config.Models
                     if (!passmutex.WaitOne(0))
                     {
                         passmutex.WaitOne();
-                        recv = DateTime.UtcNow;
+                        start = DateTime.UtcNow;
                     }
 
                     var now = DateTime.UtcNow;
@@ -491,9 +491,9 @@ namespace SELROVIA.Config.Models
                     // Proceeds when OnRead reported a frame within RepeatDelay, always for the
                     // analog test, and once the timeout has passed, so a command that nothing
                     // answers still ends.
-                    if (loadmutex.WaitOne(RepeatDelay) || loadcurrent is GetAnalogTestCommand || DateTime.UtcNow - recv >= timeout)
+                    if (loadmutex.WaitOne(RepeatDelay) || loadcurrent is GetAnalogTestCommand || DateTime.UtcNow - start >= timeout)
                     {
-                        bool hack = false;
+                        bool prompted = false;
                         
                         // Frames are consumed up to the first one the command accepts; frames
                         // before it are dropped and frames after it stay queued.
@@ -507,7 +507,7 @@ namespace SELROVIA.Config.Models
                                 // the drain, outside the queue lock.
                                 if (message == "$elians,0")
                                 {
-                                    hack = true;
+                                    prompted = true;
                                 }
                                 
                                 done = loadcurrent.Deserialize(message);
@@ -522,7 +522,7 @@ namespace SELROVIA.Config.Models
                         // Either an accepted reply or an expired timeout finishes the command; for
                         // example, a 3 s command with no reply ends on the first iteration at or
                         // after 3 s.
-                        if (done || DateTime.UtcNow - recv >= timeout)
+                        if (done || DateTime.UtcNow - start >= timeout)
                         {
                             done = true;
                             
@@ -532,7 +532,7 @@ namespace SELROVIA.Config.Models
                             send = DateTime.MinValue;
                         }
 
-                        if (hack && passwordRequest != null)
+                        if (prompted && passwordRequest != null)
                         {
                             dispatcher.Invoke(passwordRequest);
                             // Resetting after the UI call makes the next iteration block in
@@ -651,10 +651,10 @@ namespace SELROVIA.Config.Models
                     }
                     else
                     {
-                        var analogs = cmd as GetAnalogTestCommand;
-                        if (analogs != null)
+                        var analogtest = cmd as GetAnalogTestCommand;
+                        if (analogtest != null)
                         {
-                            if (analogs.Available)
+                            if (analogtest.Available)
                             {
                                 loadcommands.Add(new GetAnalogVersionCommand());
                             
@@ -690,7 +690,7 @@ namespace SELROVIA.Config.Models
         /// </summary>
         private void RunPoll()
         {
-            var pollof = new Action<Command>(sensor.ParseCommand);
+            var parse = new Action<Command>(sensor.ParseCommand);
             
             while (ispollalive)
             {
@@ -722,8 +722,8 @@ namespace SELROVIA.Config.Models
                     {
                         // More than TimeoutDelay (5000 ms) since the last answered command or live
                         // frame raises the timeout, once per episode.
-                        var timeout = DateTime.UtcNow - lastmessage;
-                        if (timeout.TotalMilliseconds > TimeoutDelay)
+                        var elapsed = DateTime.UtcNow - lastmessage;
+                        if (elapsed.TotalMilliseconds > TimeoutDelay)
                         {
                             Timeout();
                         }
@@ -757,7 +757,7 @@ namespace SELROVIA.Config.Models
                                         done = true;
                                         lastmessage = DateTime.UtcNow;
                                         Recovered();
-                                        dispatcher.Invoke(pollof, command);
+                                        dispatcher.Invoke(parse, command);
                                         i++;
                                         break;
                                     }
@@ -841,18 +841,18 @@ namespace SELROVIA.Config.Models
             // them.
             if (stream is SerialStream)
             {
-                var sorted = savecommands.Where(x =>
+                var baudrates = savecommands.Where(x =>
                 {
                     var cmd = x as SetUartBaudRateCommand;
                     return cmd != null && cmd.Port == Sensor.PortNumber;
-                }).Select(x => (SetUartBaudRateCommand)x).ToList();
+                }).ToList();
 
-                foreach (var command in sorted)
+                foreach (var command in baudrates)
                 {
                     savecommands.Remove(command);
                 }
 
-                foreach (var command in sorted)
+                foreach (var command in baudrates)
                 {
                     savecommands.Add(command);
                 }
@@ -999,7 +999,7 @@ namespace SELROVIA.Config.Models
         /// values: 4 + 36 = 40 bytes. Other lengths or digits are rejected, and logged only when
         /// LiveStats is on.
         /// </summary>
-        private void ParseLiveData(byte[] ptr, int offset, int length)
+        private void ParseLiveData(byte[] data, int offset, int length)
         {
             if (length != 40)
             {
@@ -1009,14 +1009,14 @@ namespace SELROVIA.Config.Models
                     {
                         Printing.WriteTime();
                         Printing.WriteCriticalLine(
-                            $"Incorrect live message size, expected = {40}, got = {length}");
+                            $"Incorrect live message size, expected = 40, got = {length}");
                     }
                 }
                 return;
             }
 
             int index;
-            var mp = (char) ptr[offset + 3];
+            var mp = (char) data[offset + 3];
             switch (mp)
             {
                 case '1': index = 1; break;
@@ -1080,16 +1080,16 @@ namespace SELROVIA.Config.Models
                 // Value i sits at offset + 4 + 2i; BitConverter uses the machine's byte order,
                 // little-endian on x86 and x64.
                 var start = offset + 4 + (i * 2);
-                var us = BitConverter.ToInt16(ptr, start);
+                var raw = BitConverter.ToInt16(data, start);
                 // Fixed scale of 0.01: a raw 1234 becomes 12.34.
-                var value = (double) us * 0.01;
+                var value = raw * 0.01;
 
                 switch (i)
                 {
                     case 0: values.Roll = value; break;
                     case 1: values.Pitch = value; break;
                     // Yaw is read unsigned, so raw 0xFFFF becomes 655.35 instead of -0.01.
-                    case 2: values.Yaw = (ushort) us * 0.01; break;
+                    case 2: values.Yaw = (ushort) raw * 0.01; break;
                     case 3: values.RollVelocity = value; break;
                     case 4: values.PitchVelocity = value; break;
                     case 5: values.YawVelocity = value; break;
@@ -1111,8 +1111,8 @@ namespace SELROVIA.Config.Models
             // Measurement point digit 1 to 3 maps to array index 0 to 2; the inversion flags are
             // copied from that point's settings.
             var mpi = index - 1;
-            values.RollInvertion = sensor.MeasurementPoints[mpi].RollInversion;
-            values.PitchInvertion = sensor.MeasurementPoints[mpi].PitchInversion;
+            values.RollInversion = sensor.MeasurementPoints[mpi].RollInversion;
+            values.PitchInversion = sensor.MeasurementPoints[mpi].PitchInversion;
             sensor.Values[mpi].Data = values;
 
             // Notified asynchronously at Background priority; the values object is replaced, not

@@ -106,50 +106,50 @@ namespace SELROVIA.Config.Models
 
                 if (isethernet)
                 {
-                    var x = eths[eth];
-                    var y = modbus[eth];
-                    if (p == x.NameOfEnabled)
+                    var ethModel = eths[eth];
+                    var modbusModel = modbus[eth];
+                    if (p == ethModel.NameOfEnabled)
                     {
-                        if (x.Enabled)
+                        if (ethModel.Enabled)
                         {
-                            if (x.Type == EthernetType.TcpModbus)
+                            if (ethModel.Type == EthernetType.TcpModbus)
                             {
-                                if (!activeModbuses.Contains(y)) activeModbuses.Add(y);
+                                if (!activeModbuses.Contains(modbusModel)) activeModbuses.Add(modbusModel);
                             }
                             else
                             {
-                                if (!activeEthernets.Contains(x))
+                                if (!activeEthernets.Contains(ethModel))
                                 {
-                                    activeEthernets.Add(x);
+                                    activeEthernets.Add(ethModel);
                                 }
                             }
                         }
                         else
                         {
-                            if (x.Type == EthernetType.TcpModbus)
+                            if (ethModel.Type == EthernetType.TcpModbus)
                             {
-                                activeModbuses.Remove(y);
+                                activeModbuses.Remove(modbusModel);
                             }
                             else
                             {
-                                activeEthernets.Remove(x);
+                                activeEthernets.Remove(ethModel);
                             }
                         }
                         OnPropertyChanged(nameof(CanAddEthernets));
                     }
-                    else if (p == x.NameOfType)
+                    else if (p == ethModel.NameOfType)
                     {
-                        if (x.Enabled)
+                        if (ethModel.Enabled)
                         {
-                            if (x.Type == EthernetType.TcpModbus)
+                            if (ethModel.Type == EthernetType.TcpModbus)
                             {
-                                if (!activeModbuses.Contains(y)) activeModbuses.Add(y);
-                                activeEthernets.Remove(x);
+                                if (!activeModbuses.Contains(modbusModel)) activeModbuses.Add(modbusModel);
+                                activeEthernets.Remove(ethModel);
                             }
                             else
                             {
-                                if (!activeEthernets.Contains(x)) activeEthernets.Add(x);
-                                activeModbuses.Remove(y);
+                                if (!activeEthernets.Contains(ethModel)) activeEthernets.Add(ethModel);
+                                activeModbuses.Remove(modbusModel);
                             }
                         }
                     }
@@ -165,7 +165,7 @@ namespace SELROVIA.Config.Models
 
                         for (var x = 0; x < uarts[uart].CustomProtocol.Count; x++)
                         {
-                            var variable = uarts[uart].CustomProtocol.GetLine(x + 1);
+                            uarts[uart].CustomProtocol.GetLine(x + 1);
                         }
 
                         uarts[uart].CustomProtocol.Variables.RaiseListChangedEvents = true;
@@ -184,7 +184,7 @@ namespace SELROVIA.Config.Models
 
                         for (var x = 0; x < eths[eth].CustomProtocol.Count; x++)
                         {
-                            var variable = eths[eth].CustomProtocol.GetLine(x + 1);
+                            eths[eth].CustomProtocol.GetLine(x + 1);
                         }
 
                         eths[eth].CustomProtocol.Variables.RaiseListChangedEvents = true;
@@ -497,32 +497,32 @@ namespace SELROVIA.Config.Models
             {
                 GetUart(map.Port).MeasurementPoint = map.MeasurementPoint;
             }
-            else if (cmd is Shared.Commands.Uart.GetUartCustomProtocolSettingCommand cpunwd)
+            else if (cmd is Shared.Commands.Uart.GetUartCustomProtocolSettingCommand uartSetting)
             {
-                GetUart(cpunwd.Port).CustomProtocol.Count = cpunwd.Variables;
+                GetUart(uartSetting.Port).CustomProtocol.Count = uartSetting.Variables;
             }
-            else if (cmd is Shared.Commands.Uart.GetUartCustomProtocolVariableCommand cpvuwd)
+            else if (cmd is Shared.Commands.Uart.GetUartCustomProtocolVariableCommand uartVariable)
             {
-                var t = GetUart(cpvuwd.Port).CustomProtocol.GetLine(cpvuwd.Variable);
-                t.Variable = cpvuwd.Variable;
-                t.Reference = cpvuwd.Reference;
-                t.ZeroPadding = cpvuwd.ZeroPadding;
-                t.DecimalPlaces = cpvuwd.DecimalPlaces;
-                t.Scale = cpvuwd.Scale;
-                t.Shift = cpvuwd.Shift;
-                t.PlusSign = cpvuwd.PlusSign;
+                var line = GetUart(uartVariable.Port).CustomProtocol.GetLine(uartVariable.Variable);
+                line.Variable = uartVariable.Variable;
+                line.Reference = uartVariable.Reference;
+                line.ZeroPadding = uartVariable.ZeroPadding;
+                line.DecimalPlaces = uartVariable.DecimalPlaces;
+                line.Scale = uartVariable.Scale;
+                line.Shift = uartVariable.Shift;
+                line.PlusSign = uartVariable.PlusSign;
             }
-            else if (cmd is Shared.Commands.Uart.GetUartCustomProtocolHeaderCommand cphuwd)
+            else if (cmd is Shared.Commands.Uart.GetUartCustomProtocolHeaderCommand uartHeader)
             {
-                GetUart(cphuwd.Port).CustomProtocol.Header = cphuwd.Header;
+                GetUart(uartHeader.Port).CustomProtocol.Header = uartHeader.Header;
             }
-            else if (cmd is Shared.Commands.Uart.GetUartCustomProtocolChecksumCommand cpuchwd)
+            else if (cmd is Shared.Commands.Uart.GetUartCustomProtocolChecksumCommand uartChecksum)
             {
-                GetUart(cpuchwd.Port).CustomProtocol.Checksum = cpuchwd.Enabled;
+                GetUart(uartChecksum.Port).CustomProtocol.Checksum = uartChecksum.Enabled;
             }
-            else if (cmd is Shared.Commands.Uart.GetUartCustomProtocolUnitCommand cpunt)
+            else if (cmd is Shared.Commands.Uart.GetUartCustomProtocolUnitCommand uartUnit)
             {
-                GetUart(cpunt.Port).CustomProtocol.Unit = cpunt.Unit;
+                GetUart(uartUnit.Port).CustomProtocol.Unit = uartUnit.Unit;
             }
             else if (cmd is GetEthernetEnabledCommand enabled)
             {
@@ -548,13 +548,13 @@ namespace SELROVIA.Config.Models
             {
                 GetEth(type.Index).Type = type.Type;
             }
-            else if (cmd is GetEthernetOutputRateCommand rate1)
+            else if (cmd is GetEthernetOutputRateCommand erate)
             {
-                GetEth(rate1.Index).OutputRate = rate1.OutputRate;
+                GetEth(erate.Index).OutputRate = erate.OutputRate;
             }
-            else if (cmd is GetEthernetMeasurementPointCommand map1)
+            else if (cmd is GetEthernetMeasurementPointCommand emap)
             {
-                GetEth(map1.Index).MeasurementPoint = map1.MeasurementPoint;
+                GetEth(emap.Index).MeasurementPoint = emap.MeasurementPoint;
             }
             else if (cmd is GetEthernetSocketCommand socket)
             {
@@ -585,36 +585,36 @@ namespace SELROVIA.Config.Models
             {
                 GetModbus(tcpHs.Index).TcpHandshakeEnabled = tcpHs.Enabled;
             }
-            else if (cmd is GetModbusTcpHandshakeTimeoutCommand tcpoH)
+            else if (cmd is GetModbusTcpHandshakeTimeoutCommand tcpHsTo)
             {
-                GetModbus(tcpoH.Index).TcpHandshakeTimeout = tcpoH.Timeout;
+                GetModbus(tcpHsTo.Index).TcpHandshakeTimeout = tcpHsTo.Timeout;
             }
-            else if (cmd is GetEthernetCustomProtocolSettingCommand cpen)
+            else if (cmd is GetEthernetCustomProtocolSettingCommand ethSetting)
             {
-                GetEth(cpen.Index).CustomProtocol.Count = cpen.Variables;
+                GetEth(ethSetting.Index).CustomProtocol.Count = ethSetting.Variables;
             }
-            else if (cmd is Shared.Commands.Uart.GetEthernetCustomProtocolVariableCommand cpve)
+            else if (cmd is Shared.Commands.Uart.GetEthernetCustomProtocolVariableCommand ethVariable)
             {
-                var t = GetEth(cpve.Port).CustomProtocol.GetLine(cpve.Variable);
-                t.Variable = cpve.Variable;
-                t.Reference = cpve.Reference;
-                t.ZeroPadding = cpve.ZeroPadding;
-                t.DecimalPlaces = cpve.DecimalPlaces;
-                t.Scale = cpve.Scale;
-                t.Shift = cpve.Shift;
-                t.PlusSign = cpve.PlusSign;
+                var line = GetEth(ethVariable.Port).CustomProtocol.GetLine(ethVariable.Variable);
+                line.Variable = ethVariable.Variable;
+                line.Reference = ethVariable.Reference;
+                line.ZeroPadding = ethVariable.ZeroPadding;
+                line.DecimalPlaces = ethVariable.DecimalPlaces;
+                line.Scale = ethVariable.Scale;
+                line.Shift = ethVariable.Shift;
+                line.PlusSign = ethVariable.PlusSign;
             }
-            else if (cmd is Shared.Commands.Uart.GetEthernetCustomProtocolHeaderCommand cphe)
+            else if (cmd is Shared.Commands.Uart.GetEthernetCustomProtocolHeaderCommand ethHeader)
             {
-                GetEth(cphe.Index).CustomProtocol.Header = cphe.Header;
+                GetEth(ethHeader.Index).CustomProtocol.Header = ethHeader.Header;
             }
-            else if (cmd is GetEthernetCustomProtocolChecksumCommand cpche)
+            else if (cmd is GetEthernetCustomProtocolChecksumCommand ethChecksum)
             {
-                GetEth(cpche.Index).CustomProtocol.Checksum = cpche.Enabled;
+                GetEth(ethChecksum.Index).CustomProtocol.Checksum = ethChecksum.Enabled;
             }
-            else if (cmd is GetEthernetCustomProtocolUnitCommand cpun)
+            else if (cmd is GetEthernetCustomProtocolUnitCommand ethUnit)
             {
-                GetEth(cpun.Index).CustomProtocol.Unit = cpun.Unit;
+                GetEth(ethUnit.Index).CustomProtocol.Unit = ethUnit.Unit;
             }
             else if (cmd is GetAnalogTestCommand testAnalog)
             {
@@ -1238,10 +1238,10 @@ namespace SELROVIA.Config.Models
                 if (string.IsNullOrEmpty(model)) return true;
                 if (!model.Contains("-")) return true;
 
-                var m1s = model.Split(new[] { "-" }, StringSplitOptions.RemoveEmptyEntries);
-                if (m1s.Length < 2) return true;
-                var ms = m1s[1];
-                if (ms == "008" || ms == "007" || ms == "028" || ms == "027") return false;
+                var parts = model.Split(new[] { "-" }, StringSplitOptions.RemoveEmptyEntries);
+                if (parts.Length < 2) return true;
+                var number = parts[1];
+                if (number == "008" || number == "007" || number == "028" || number == "027") return false;
                 return true;
             }
         }

@@ -12,7 +12,7 @@ namespace SELROVIA.Config.Models
         {
             get
             {
-                var invert = RollInvertion ? -1 : 1;
+                var invert = RollInversion ? -1 : 1;
                 return invert * Roll;
             }
         }
@@ -46,7 +46,7 @@ namespace SELROVIA.Config.Models
         {
             get
             {
-                var invert = PitchInvertion ? -1 : 1;
+                var invert = PitchInversion ? -1 : 1;
                 return invert * Pitch;
             }
         }
@@ -95,10 +95,10 @@ namespace SELROVIA.Config.Models
 
         #endregion
 
-        #region Invertion
+        #region Inversion
 
-        public bool RollInvertion { get; set; }
-        public bool PitchInvertion { get; set; }
+        public bool RollInversion { get; set; }
+        public bool PitchInversion { get; set; }
 
         #endregion
     }
