@@ -93,8 +93,7 @@ namespace SELROVIA.Config
 		{
 			// Strips the prefix and suffix from the full assembly name, leaving only the version;
 			// if the name differs, the text comes back unchanged.
-			var str = typeof( App ).Assembly.ToString();
-			return str.Replace( @"mrucfg, Version=", "" ).
+			return typeof( App ).Assembly.ToString().Replace( @"mrucfg, Version=", "" ).
 						Replace( @", Culture=neutral, PublicKeyToken=null", "" );
 		}
 

@@ -52,7 +52,7 @@ namespace SELROVIA.Config
 		private readonly ObservableCollection<HistoryItemModel> history;
 
 		private ThemeType theme;
-		private readonly ThemeService skinservice;
+		private readonly ThemeService themeService;
 
 		private bool isMP1expanded;
 		private bool isMP2expanded;
@@ -70,8 +70,8 @@ namespace SELROVIA.Config
 		{
 			// The field starts from whatever theme the service reports; Load later overwrites it
 			// from the registry.
-			skinservice = new ThemeService();
-			theme       = skinservice.GetTheme();
+			themeService = new ThemeService();
+			theme       = themeService.GetTheme();
 			history     = new ObservableCollection<HistoryItemModel>();
 		}
 
@@ -176,11 +176,11 @@ namespace SELROVIA.Config
 			key.SetValue( "Theme",              (int)this.theme, RegistryValueKind.DWord );
 			// SetValue needs non-null strings; Load supplies these by defaulting each string to
 			// empty.
-			key.SetValue( "LastPage",           (object)this.LastPage, RegistryValueKind.String );
-			key.SetValue( "LastNetworkIP",      (object)this.LastNetworkIP, RegistryValueKind.String );
-			key.SetValue( "LastNetworkPort",    (object)this.LastNetworkPort, RegistryValueKind.DWord );
-			key.SetValue( "LastSerialPort",     (object)this.LastSerialPort, RegistryValueKind.String );
-			key.SetValue( "LastSerialBaud",     (object)this.LastSerialBaud, RegistryValueKind.DWord );
+			key.SetValue( "LastPage",           this.LastPage, RegistryValueKind.String );
+			key.SetValue( "LastNetworkIP",      this.LastNetworkIP, RegistryValueKind.String );
+			key.SetValue( "LastNetworkPort",    this.LastNetworkPort, RegistryValueKind.DWord );
+			key.SetValue( "LastSerialPort",     this.LastSerialPort, RegistryValueKind.String );
+			key.SetValue( "LastSerialBaud",     this.LastSerialBaud, RegistryValueKind.DWord );
 			key.SetValue( "IsMP1Expanded",      this.isMP1expanded ? 1 : 0, RegistryValueKind.DWord );
 			key.SetValue( "IsMP2Expanded",      this.isMP2expanded ? 1 : 0, RegistryValueKind.DWord );
 			key.SetValue( "IsMP3Expanded",      this.isMP3expanded ? 1 : 0, RegistryValueKind.DWord );
@@ -209,7 +209,7 @@ namespace SELROVIA.Config
 			this.LastPage              =                         (string)key.GetValue( "LastPage"                , string.Empty );
 			this.LastNetworkIP         =                         (string)key.GetValue( "LastNetworkIP"           , string.Empty );
 			this.LastSerialPort        =                         (string)key.GetValue( "LastSerialPort"          , string.Empty );
-			this.LastNetworkPort       =                            (int)key.GetValue( "LastNetworkPort"         , 9500 );
+			this.LastNetworkPort       =                            (int)key.GetValue( "LastNetworkPort"         , Services.NetworkService.BuiltinPort );
 			this.LastSerialBaud        =                            (int)key.GetValue( "LastSerialBaud"          , 115200 );
 			// Any stored value other than 1 reads as false.
 			this.isMP1expanded         =               (int)key.GetValue( "IsMP1Expanded"    , 1 ) == 1;
@@ -316,7 +316,7 @@ namespace SELROVIA.Config
 					return;
 
 				this.theme = value;
-				this.skinservice.SetTheme( this.theme );
+				this.themeService.SetTheme( this.theme );
 				// IsThemeLight and IsThemeDark are derived from theme, so all three names are
 				// notified.
 				this.OnPropertyChanged( nameof( this.Theme         ) );

@@ -132,33 +132,33 @@ namespace SELROVIA.Config.Models
         /// </summary>
         public CustomProtocolLineModel GetLine(int variable)
         {
-            var children = 0;
-            var index = 1;
+            var position = 0;
+            var slot = 1;
 
-            while (children < variables.Count)
+            while (position < variables.Count)
             {
-                var child = variables[children];
-                if (index == variable)
+                var child = variables[position];
+                if (slot == variable)
                 {
                     return child;
                 } 
                 
-                if (index > variable)
+                if (slot > variable)
                 {
-                    var dummy = new CustomProtocolLineModel(header, port, variable, store);
-                    variables.Insert(children, dummy);
+                    var inserted = new CustomProtocolLineModel(header, port, variable, store);
+                    variables.Insert(position, inserted);
                     
-                    return dummy;
+                    return inserted;
                 }
                 
-                children++;
-                index++;
+                position++;
+                slot++;
             }
 
-            var node = new CustomProtocolLineModel(header, port, variable, store);
-            variables.Add(node);
+            var appended = new CustomProtocolLineModel(header, port, variable, store);
+            variables.Add(appended);
             OnPropertyChanged(nameof(CanAdd));
-            return node;
+            return appended;
         }
 
         public void Remove(CustomProtocolLineModel line)

@@ -128,7 +128,7 @@ namespace SELROVIA.Config.Services
 			Stopwatch timer = new Stopwatch( );
 			timer.Start( );
 
-			var correctscan = 0;
+			var foundrate = 0;
 			for ( int i = 0; i < UI.ScanRates.Length; i++ )
 			{
 				var rate = UI.ScanRates[ i ];
@@ -171,8 +171,7 @@ namespace SELROVIA.Config.Services
 
 						if ( !sent || DateTime.UtcNow - last > TimeSpan.FromMilliseconds( 75 ) )
 						{
-							var toSend = top.Serialize( );
-							port.Write( toSend );
+							port.Write( top.Serialize( ) );
 							sent = true;
 							last = DateTime.UtcNow;
 						}
@@ -243,7 +242,7 @@ namespace SELROVIA.Config.Services
 				}
 
 				if ( !found ) continue;
-				correctscan = rate;
+				foundrate = rate;
 				break;
 			}
 
@@ -260,7 +259,7 @@ namespace SELROVIA.Config.Services
 				 String.IsNullOrEmpty( hwr.Version ) )
 				return;
 
-			var id = $"serial://{name}:{correctscan}";
+			var id = $"serial://{name}:{foundrate}";
 
 			lock ( sensors )
 			{
@@ -331,17 +330,17 @@ namespace SELROVIA.Config.Services
 				isalive = false;
 
 			portjobs = 2;
-			string[ ] islist;
+			string[ ] names;
 			lock ( portref )
-				islist = portref.Keys.ToArray( );
+				names = portref.Keys.ToArray( );
 
-			foreach ( String kvp in islist )
+			foreach ( String name in names )
 			{
 				SerialPort port;
 				lock ( portref )
 				{
-					if ( !portref.TryGetValue( kvp, out port ) ) continue;
-					portref.Remove( kvp );
+					if ( !portref.TryGetValue( name, out port ) ) continue;
+					portref.Remove( name );
 				}
 
 				try
@@ -358,7 +357,7 @@ namespace SELROVIA.Config.Services
 				}
 
 				ManualResetEvent mreset;
-				if ( portblock.TryGetValue( kvp, out mreset ) )
+				if ( portblock.TryGetValue( name, out mreset ) )
 					mreset.WaitOne( 500 );
 			}
 

@@ -14,12 +14,12 @@ namespace SELROVIA.Config.Streams
         private readonly SerialPort port;
         private Stream stream;
 
-        public SerialStream( string port, int baudrate )
+        public SerialStream( string portName, int baudrate )
         {
-            PortName = port;
+            PortName = portName;
             Baudrate = baudrate;
 
-            this.port = new SerialPort( port, baudrate );
+            this.port = new SerialPort( portName, baudrate );
         }
 
         public override void Dispose( )

@@ -46,9 +46,9 @@ namespace SELROVIA.Config.Streams
                 Printing.WriteException( e );
                 return false;
             }
-            catch ( ObjectDisposedException e2 )
+            catch ( ObjectDisposedException e )
             {
-                Printing.WriteException( e2 );
+                Printing.WriteException( e );
                 return false;
             }
         }
@@ -66,9 +66,9 @@ namespace SELROVIA.Config.Streams
                 Printing.WriteException( e );
                 return null;
             }
-            catch ( ObjectDisposedException e2 )
+            catch ( ObjectDisposedException e )
             {
-                Printing.WriteException( e2 );
+                Printing.WriteException( e );
                 return null;
             }
         }
@@ -85,9 +85,9 @@ namespace SELROVIA.Config.Streams
             {
                 Printing.WriteException( e );
             }
-            catch ( ObjectDisposedException e2 )
+            catch ( ObjectDisposedException e )
             {
-                Printing.WriteException( e2 );
+                Printing.WriteException( e );
             }
         }
 
@@ -102,9 +102,9 @@ namespace SELROVIA.Config.Streams
                 Printing.WriteException( e );
                 return null;
             }
-            catch ( ObjectDisposedException e2 )
+            catch ( ObjectDisposedException e )
             {
-                Printing.WriteException( e2 );
+                Printing.WriteException( e );
                 return null;
             }
         }
@@ -122,14 +122,14 @@ namespace SELROVIA.Config.Streams
                 Printing.WriteException( e );
                 return -1;
             }
-            catch ( ObjectDisposedException e2 )
+            catch ( ObjectDisposedException e )
             {
-                Printing.WriteException( e2 );
+                Printing.WriteException( e );
                 return -1;
             }
-            catch ( ArgumentNullException e3 )
+            catch ( ArgumentNullException e )
             {
-                Printing.WriteException( e3 );
+                Printing.WriteException( e );
                 return -1;
             }
         }
@@ -145,9 +145,9 @@ namespace SELROVIA.Config.Streams
                 Printing.WriteException( e );
                 return null;
             }
-            catch ( ObjectDisposedException e2 )
+            catch ( ObjectDisposedException e )
             {
-                Printing.WriteException( e2 );
+                Printing.WriteException( e );
                 return null;
             }
         }
@@ -165,14 +165,14 @@ namespace SELROVIA.Config.Streams
                 Printing.WriteException( e );
                 return -1;
             }
-            catch ( ObjectDisposedException e2 )
+            catch ( ObjectDisposedException e )
             {
-                Printing.WriteException( e2 );
+                Printing.WriteException( e );
                 return -1;
             }
-            catch ( ArgumentNullException e3 )
+            catch ( ArgumentNullException e )
             {
-                Printing.WriteException( e3 );
+                Printing.WriteException( e );
                 return -1;
             }
         }
